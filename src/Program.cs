@@ -55,7 +55,7 @@ namespace IJ2Unpack
             for (int i = 0; i < exportCount; i++)
             {
                 // Class references are stored as negative numbers, so -1 maps to import slot 0 and
-                // -3 to slot 2; a non-negative value gives a negative index and throws.
+                // -3 to slot 2; a non-negative value gives a negative index and is passed over.
                 int classIndex = -br.ReadInt32()-1;
                 s.Position += 8;
                 string name = names[br.ReadInt32()];
@@ -67,7 +67,7 @@ namespace IJ2Unpack
                 // the stream to the object's data.
                 long bm = s.Position;
                 
-                if (imports[classIndex].Equals("AnimSequence")) {
+                if (classIndex >= 0 && imports[classIndex].Equals("AnimSequence")) {
                     s.Position = off;
                     Console.WriteLine(name);
                     string outPath = "anim/" + name + "."+imports[classIndex];
