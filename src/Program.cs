@@ -12,7 +12,7 @@ namespace IJ2Unpack
             if (!Directory.Exists("anim"))
                 Directory.CreateDirectory("anim");
 
-            FileStream s = new FileStream(args[0], FileMode.Open);
+            FileStream s = new FileStream(args[0], FileMode.Open, FileAccess.Read);
             BinaryReader br = new BinaryReader(s);
 
             // The name, export and import counts and offsets start at byte 32 of the package

@@ -27,7 +27,11 @@ namespace IJ2Unpack.Tests
         [Fact]
         public void UnpacksTheAnimSequencesOfTheSample()
         {
-            var (dir, output) = Run(Path.Combine(AppContext.BaseDirectory, "sample.xxx"));
+            // A read-only copy, which the program must open for reading alone (root may write it anyway).
+            string package = Path.Combine(Directory.CreateTempSubdirectory().FullName, "sample.xxx");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "sample.xxx"), package);
+            File.SetAttributes(package, FileAttributes.ReadOnly);
+            var (dir, output) = Run(package);
 
             Assert.Equal(new[] { "Core", "AnimSequence", "AnimSet", "Walk", "Set01", "Class0", "Run", "../Outside" },
                 File.ReadAllLines(Path.Combine(dir, "anim", "names.txt")));
